@@ -1,0 +1,19 @@
+using System.Linq;
+using LiteDB;
+
+namespace LiteDBDriver
+{
+	/// <summary>
+	/// The attribute text must equal the Name of a group in the database. All leaf groups in the
+	/// file count as topics.
+	/// </summary>
+	[GroupName("Официальные экзаменационные билеты по ПДД для самоходных машин")]
+	public class SelfPropelledPddLiteDBDatabase : LiteDBDatabase
+	{
+		public SelfPropelledPddLiteDBDatabase(string strConnect) : base(strConnect)
+		{
+			_themGroup = _groups.FindOne(f => f.Name == AttributeUtil.GetGroupName(typeof(SelfPropelledPddLiteDBDatabase)));
+			_themsLeafGroups = _leafGroup.FindAll().ToList();
+		}
+	}
+}
