@@ -27,11 +27,19 @@ namespace LiteDBDriver
     /// </summary>
     public static class AttributeUtil
     {
-        public static string GetGroupName(Type t)
+        public static string GetGroupName(this Type t)
         {
             var at = t.GetCustomAttributes(typeof(GroupNameAttribute), true).FirstOrDefault() as GroupNameAttribute;
             // Returns null when the type has no GroupNameAttribute.
             return at?.GroupName;
+        }
+
+        /// <summary>
+        /// A DTO type's collection is named after the type, as LiteDB names a collection by default.
+        /// </summary>
+        public static string GetCollectionName(Type t)
+        {
+            return t.Name;
         }
     }
 }
