@@ -16,9 +16,11 @@ namespace LiteDBDriver.Tests
         public const string Password = "пароль";
 
         public readonly LiteDBDatabase Db;
+        public readonly string FilePath;
 
         public ExamDb(string path)
         {
+            FilePath = path;
             Db = new LiteDBDatabase(Connection(path));
         }
 
@@ -87,17 +89,32 @@ namespace LiteDBDriver.Tests
         }
 
         /// <summary>
-        /// A database of the main kind: category "B" with one ticket and one subject, both
-        /// holding two questions.
+        /// Stores an image record and its three files, each holding the given bytes.
         /// </summary>
-        public static ExamDb Small(string path)
+        public ImageInfo Image(string largeName, string previewName, string smallName, byte[] bytes)
+        {
+            var image = NewRecord(new ImageInfo { LargeName = largeName, PreviewName = previewName, SmallName = smallName });
+            Db.Images.Insert(image);
+            foreach (var name in new[] { largeName, previewName, smallName })
+            {
+                Db.FileStorage.Upload("$" + name.Replace("\\", "/"), name, new MemoryStream(bytes));
+            }
+            return image;
+        }
+
+        /// <summary>
+        /// Writes a database of the main kind, version 1: category "B" with one ticket and one
+        /// subject, both holding the questions Q1 and Q2. Returns Q1.
+        /// </summary>
+        public static NetExamCDB.SharedDTO.Question WriteSmall(string path)
         {
             var exam = new ExamDb(path);
             var q1 = exam.Question("Q1", 2, "a", "b");
             var q2 = exam.Question("Q2", 1, "c", "d");
             exam.Official(new[] { exam.Category("B", exam.Leaf("Билет 1", q1, q2)) }, new[] { exam.Leaf("Тема 1", q1, q2) });
             exam.Version(1);
-            return exam;
+            exam.Db.Close();
+            return q1;
         }
     }
 
