@@ -16,17 +16,20 @@ namespace LiteDBDriver.Tests
         public const string Password = "пароль";
 
         public readonly LiteDBDatabase Db;
-        public readonly string FilePath;
 
         public ExamDb(string path)
         {
-            FilePath = path;
-            Db = new LiteDBDatabase(Connection(path));
+            Db = new LiteDBDatabase($"filename={path};Password={Password};");
         }
 
-        public static string Connection(string path)
+        /// <summary>
+        /// Opens every database in the folder as a caller does, and returns Initialize's result.
+        /// </summary>
+        public static bool Open(string dir, IPleaseWaitDlg dialog, out LiteDBDriverImp driver)
         {
-            return $"filename={path};Password={Password};";
+            driver = new LiteDBDriverImp();
+            driver.LoadDBFiles(dir + "/*.db");
+            return driver.Initialize(Password, dialog);
         }
 
         public static string NewFolder()

@@ -28,7 +28,8 @@ namespace LiteDBDriver.Tests
 
         public Exams()
         {
-            var exam = new ExamDb(Path.Combine(ExamDb.NewFolder(), "official.db"));
+            var dir = ExamDb.NewFolder();
+            var exam = new ExamDb(Path.Combine(dir, "official.db"));
             Q1 = exam.Question("Q1", 2, "a1", "a2");
             var q2 = exam.Question("Q2", 1, "b1", "b2");
             UploadedFrom = DateTime.Now.AddSeconds(-1);
@@ -46,25 +47,19 @@ namespace LiteDBDriver.Tests
                 new[] { exam.Category("B", exam.Leaf("Билет 1", Q1, q2), exam.Leaf("Билет 2", q3)), exam.Category("C", exam.Leaf("Билет C", qc)) },
                 new[] { Subject1, Subject2 });
             exam.Db.Close();
-            Official = Open(exam);
+            Assert.True(ExamDb.Open(dir, new WaitDialog(), out Official));
 
-            var medical = new ExamDb(Path.Combine(ExamDb.NewFolder(), "medical.db"));
+            dir = ExamDb.NewFolder();
+            var medical = new ExamDb(Path.Combine(dir, "medical.db"));
             medical.Group(AttributeUtil.GetGroupName(typeof(MedicalLiteDBDatabase)), leaves: new[] { MedicalSubject = medical.Leaf("Первая помощь", medical.Question("M1", 1, "m")) });
             medical.Db.Close();
-            Medical = Open(medical);
+            Assert.True(ExamDb.Open(dir, new WaitDialog(), out Medical));
 
-            var combine = new ExamDb(Path.Combine(ExamDb.NewFolder(), "combine.db"));
+            dir = ExamDb.NewFolder();
+            var combine = new ExamDb(Path.Combine(dir, "combine.db"));
             combine.Group(AttributeUtil.GetGroupName(typeof(CombineLiteDBDatabase)), leaves: new[] { combine.Leaf("K1", combine.Question("K1", 1, "k")), combine.Leaf("K2", combine.Question("K2", 1, "k")) });
             combine.Db.Close();
-            Combine = Open(combine);
-        }
-
-        private static LiteDBDriverImp Open(ExamDb exam)
-        {
-            var driver = new LiteDBDriverImp();
-            driver.LoadDBFiles(Path.Combine(Path.GetDirectoryName(exam.FilePath), "*.db"));
-            Assert.True(driver.Initialize(ExamDb.Password, new WaitDialog()));
-            return driver;
+            Assert.True(ExamDb.Open(dir, new WaitDialog(), out Combine));
         }
     }
 
@@ -75,14 +70,6 @@ namespace LiteDBDriver.Tests
         public LiteDBDriverTests(Exams exams)
         {
             _exams = exams;
-        }
-
-        private static ISubjectIterator OpenAndGetSubjects(string dir, out bool initialized)
-        {
-            var driver = new LiteDBDriverImp();
-            driver.LoadDBFiles(dir + "/*.db");
-            initialized = driver.Initialize(ExamDb.Password, new WaitDialog());
-            return driver.GetSubjects();
         }
 
         /// <summary>
@@ -135,16 +122,15 @@ namespace LiteDBDriver.Tests
         {
             var dir = ExamDb.NewFolder();
             ExamDb.WriteSmall(Path.Combine(dir, "main.db"));
-            bool initialized;
-            var subjects = OpenAndGetSubjects(dir, out initialized);
-            Assert.True(initialized);
-            Assert.True(subjects.GetNext());
+            LiteDBDriverImp driver;
+            Assert.True(ExamDb.Open(dir, new WaitDialog(), out driver));
+            Assert.True(driver.GetSubjects().GetNext());
 
             var other = new ExamDb(Path.Combine(dir, "other.db"));
             other.Group("Неизвестная группа");
             other.Db.Close();
-            subjects = OpenAndGetSubjects(dir, out initialized);
-            Assert.False(initialized);
+            Assert.False(ExamDb.Open(dir, new WaitDialog(), out driver));
+            var subjects = driver.GetSubjects();
             Assert.True(subjects.GetNext());
             Assert.Equal("Тема 1", subjects.GetSubject());
             Assert.False(subjects.GetNext());
@@ -161,9 +147,8 @@ namespace LiteDBDriver.Tests
             inc.Version(incVersion);
             inc.Db.Close();
 
-            var driver = new LiteDBDriverImp();
-            driver.LoadDBFiles(dir + "/*.db");
-            Assert.True(driver.Initialize(ExamDb.Password, dialog));
+            LiteDBDriverImp driver;
+            Assert.True(ExamDb.Open(dir, dialog, out driver));
             return driver;
         }
 
