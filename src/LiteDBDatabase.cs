@@ -154,9 +154,9 @@ namespace LiteDBDriver
 			var category = _ABCDCategories.FirstOrDefault(c => c.Name.Equals(categoryName));
 			if (category == null) { return new List<Question>(); }
 			// Questions are ordered by their position within their subject. A question with no
-			// subject makes GetSubjectByQuestionId return null, so the ordering throws.
+			// subject gets -1 and sorts first.
 			return GetQuestionsByTicketCategory(category.StableId)
-				.OrderBy(o => GetSubjectByQuestionId(o.StableId).QuestionList.IndexOf(o.StableId))
+				.OrderBy(o => GetSubjectByQuestionId(o.StableId)?.QuestionList.IndexOf(o.StableId) ?? -1)
 				.Select(ToQuestion).ToList();
 		}
 
@@ -367,10 +367,10 @@ namespace LiteDBDriver
 		private IEnumerable<NetExamCDB.SharedDTO.Question> GetQuestionsByIds(IEnumerable<System.Guid> questionsIds)
 		{
 			var ids = questionsIds.Select<System.Guid, BsonValue>(s => new BsonValue(s)).ToArray();
-			// The second query matches on _id as well. A question whose StableId equals its own
-			// _id and is current can therefore be returned twice.
+			// The second query matches on _id as well. It skips a question already found by its
+			// StableId, so one whose StableId equals its own _id is returned once.
 			var questions = _questions.Find(Query.And(Query.In("StableId", ids), Query.EQ("ReplacedById", null))).ToList();
-			questions.AddRange(_questions.Find(Query.In("_id", ids)));
+			questions.AddRange(_questions.Find(Query.In("_id", ids)).Where(q => questions.All(f => f.StableId != q.StableId)).ToList());
 
 			foreach (NetExamCDB.SharedDTO.Question q in questions)
 			{

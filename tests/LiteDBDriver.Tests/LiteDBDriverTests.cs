@@ -37,14 +37,18 @@ namespace LiteDBDriver.Tests
             UploadedTo = DateTime.Now;
             var q3 = ExamDb.NewRecord(new NetExamCDB.SharedDTO.Question { Text = "Q3", CorrectAnswer = 1, Answers = { "c1" }, ImageInfoId = image.StableId });
             exam.Db.Questions.Insert(q3);
-            var qc = exam.Question("QC", 1, "d1");
+            // QC was never revised and keeps its StableId as its Id; QN is in a ticket but in no subject.
+            var qc = ExamDb.NewRecord(new NetExamCDB.SharedDTO.Question { Text = "QC", CorrectAnswer = 1, Answers = { "d1" } });
+            qc.Id = qc.StableId;
+            exam.Db.Questions.Insert(qc);
+            var qn = exam.Question("QN", 1, "n1");
             OldQ1 = ExamDb.NewRecord(new NetExamCDB.SharedDTO.Question { Text = "Q1 old", Answers = { "x" }, ReplacedById = Q1.Id });
             OldQ1.StableId = Q1.StableId;
             exam.Db.Questions.Insert(OldQ1);
             Subject2 = exam.Leaf("Тема 2", Q1);
             Subject1 = exam.Leaf("Тема 1", q3, q2, qc);
             exam.Official(
-                new[] { exam.Category("B", exam.Leaf("Билет 1", Q1, q2), exam.Leaf("Билет 2", q3)), exam.Category("C", exam.Leaf("Билет C", qc)) },
+                new[] { exam.Category("B", exam.Leaf("Билет 1", Q1, q2), exam.Leaf("Билет 2", q3)), exam.Category("C", exam.Leaf("Билет C", qc, qn)) },
                 new[] { Subject1, Subject2 });
             exam.Db.Close();
             Assert.True(ExamDb.Open(dir, new WaitDialog(), out Official));
@@ -183,13 +187,14 @@ namespace LiteDBDriver.Tests
                 $"Q3 2 1 {s1} img\\a.jpg c1*",
                 $"Q2 1 2 {s1}  b1*,b2",
             }, Describe(_exams.Official.GetQuestionsByCategory("B")));
+            Assert.Equal(new[] { $"QN 1 2 {Guid.Empty}  n1*", $"QC 1 1 {s1}  d1*" }, Describe(_exams.Official.GetQuestionsByCategory("C")));
             Assert.False(_exams.Official.GetQuestionsByCategory("Z").GetNext());
         }
 
         [Fact]
         public void GetQuestions_ReturnsEveryCategoryInTurn()
         {
-            Assert.Equal(new[] { "Q1", "Q3", "Q2", "QC" }, Texts(_exams.Official.GetQuestions()));
+            Assert.Equal(new[] { "Q1", "Q3", "Q2", "QN", "QC" }, Texts(_exams.Official.GetQuestions()));
         }
 
         [Fact]
@@ -221,7 +226,7 @@ namespace LiteDBDriver.Tests
         public void GetGroupByName_BuildsTheTree_AndGivesALeafGroupUnderItsParentsName()
         {
             var official = AttributeUtil.GetGroupName(typeof(OfficialLiteDBDatabase));
-            Assert.Equal(official + "(Категории(B(Билеты(Билет 1{Q1,Q2} Билет 2{Q3})) C(Билеты(Билет C{QC}))) Темы(Тема 1{Q3,Q2,QC} Тема 2{Q1}))",
+            Assert.Equal(official + "(Категории(B(Билеты(Билет 1{Q1,Q2} Билет 2{Q3})) C(Билеты(Билет C{QC,QN}))) Темы(Тема 1{Q3,Q2,QC} Тема 2{Q1}))",
                 Tree(_exams.Official.GetGroupByName(official)));
             var medical = AttributeUtil.GetGroupName(typeof(MedicalLiteDBDatabase));
             Assert.Equal(medical + "{M1}", Tree(_exams.Medical.GetGroupByName(medical)));
