@@ -210,8 +210,14 @@ namespace LiteDBDriver
 			// state still reports success.
 			try
 			{
-				_liteDbMigration.Migrate();
-				_liteDbMigration.Close();
+				try
+				{
+					_liteDbMigration.Migrate();
+				}
+				finally
+				{
+					_liteDbMigration.Close();
+				}
 
 				// Relative incremental paths are resolved against the current directory; once
 				// applied, the file is deleted so the same update is not applied again on the next

@@ -110,7 +110,10 @@ namespace Forward.NetExam
                     // File ids in storage are the image name prefixed with "$", with backslashes
                     // turned into forward slashes, so "a\b.png" is looked up as "$a/b.png".
                     var fileInfo = downloadDb.FileStorage.FindById("$" + imageId.Replace("\\", "/"));
-                    db.FileStorage.Upload(fileInfo.Id, fileInfo.Filename , fileInfo.OpenRead());
+                    using (var stream = fileInfo.OpenRead())
+                    {
+                        db.FileStorage.Upload(fileInfo.Id, fileInfo.Filename , stream);
+                    }
                 });
             return files.Count;
         }
