@@ -348,10 +348,9 @@ namespace LiteDBDriver
 		private IEnumerable<NetExamCDB.SharedDTO.Question> GetQuestionsByTicketCategory(System.Guid ticketCategoryId)
 		{
 			// INFO: Для работы с выборкой вопросов выбранной категории ABCD, получаем стебельки из билетов разделенных по категориям.
-			IEnumerable<BsonValue> stebilkiInCategoryABCD = _ABCDCategories.Where(w => ticketCategoryId == w.StableId && !w.ReplacedById.HasValue).SelectMany(g => g.ChildGroups).Select(s => new BsonValue(s));
-			IList<BsonValue> listStebilkibyCategoryABCD = stebilkiInCategoryABCD as IList<BsonValue> ?? stebilkiInCategoryABCD.ToList();
+			IList<BsonValue> stebilkiInCategoryABCD = _ABCDCategories.Where(w => ticketCategoryId == w.StableId && !w.ReplacedById.HasValue).SelectMany(g => g.ChildGroups).Select(s => new BsonValue(s)).ToList();
 			// Only child groups named "Билеты" count as ticket containers.
-			var ticketsGroup = _groups.Find(Query.And(Query.In("StableId", listStebilkibyCategoryABCD), Query.EQ("Name", "Билеты"), Query.EQ("ReplacedById", null))).ToList();
+			var ticketsGroup = _groups.Find(Query.And(Query.In("StableId", stebilkiInCategoryABCD), Query.EQ("Name", "Билеты"), Query.EQ("ReplacedById", null))).ToList();
 
 			// INFO: получаем последние версии билетов из стебельков.
 			var tickets = _leafGroup.Find(Query.And(

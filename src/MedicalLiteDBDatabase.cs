@@ -18,8 +18,8 @@ namespace LiteDBDriver
 			// Only the first child leaf group found of the matching group is used as the topic
 			// list; its questions are loaded once at construction.
 			_themGroup = _groups.FindOne(f => f.Name == AttributeUtil.GetGroupName(typeof(MedicalLiteDBDatabase)));
-			var classInfo = _themGroup.ChildLeafGroups.Select(s => new BsonValue(s)).ToArray();
-			_themsLeafGroups = new List<NetExamCDB.SharedDTO.LeafGroup> { _leafGroup.FindOne(Query.In("StableId", classInfo)) };
+			var childLeafGroupIds = _themGroup.ChildLeafGroups.Select(s => new BsonValue(s)).ToArray();
+			_themsLeafGroups = new List<NetExamCDB.SharedDTO.LeafGroup> { _leafGroup.FindOne(Query.In("StableId", childLeafGroupIds)) };
 			_questionList = _questions.Find(Query.In("StableId", _themsLeafGroups.First().QuestionList.Select(s => new BsonValue(s)))).ToList();
 		}
 

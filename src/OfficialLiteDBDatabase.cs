@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using LiteDB;
 
@@ -13,18 +12,17 @@ namespace LiteDBDriver
 		public OfficialLiteDBDatabase(string strConnect) : base(strConnect)
 		{
 			var grp = _groups.FindOne(f => f.Name == AttributeUtil.GetGroupName(typeof(OfficialLiteDBDatabase)));
-			var classInfo = grp.ChildGroups.Select(s => new BsonValue(s)).ToArray();
+			var rootChildGroupIds = grp.ChildGroups.Select(s => new BsonValue(s)).ToArray();
 			// Among the root's child groups, the one named "Категории" holds the categories and
 			// the one named "Темы" holds the topics.
-			_categories = _groups.FindOne(Query.And(Query.In("StableId", classInfo), Query.EQ("Name", "Категории")));
+			_categories = _groups.FindOne(Query.And(Query.In("StableId", rootChildGroupIds), Query.EQ("Name", "Категории")));
 			_ABCDCategories = _groups.Find(Query.In("StableId", _categories.ChildGroups.Select(s => new BsonValue(s)))).ToList();
-			_themGroup = _groups.FindOne(Query.And(Query.In("StableId", classInfo), Query.EQ("Name", "Темы")));
+			_themGroup = _groups.FindOne(Query.And(Query.In("StableId", rootChildGroupIds), Query.EQ("Name", "Темы")));
 			_themsLeafGroups = _leafGroup.Find(Query.In("StableId", _themGroup.ChildLeafGroups.Select(s => new BsonValue(s)))).ToList();
 			// Ticket groups are children named "Билеты" across all categories; materialised once
 			// so the query gets a list.
-			var szGroups = _ABCDCategories.SelectMany(g => g.ChildGroups).Select(s => new BsonValue(s));
-			var bsonValues = szGroups as IList<BsonValue> ?? szGroups.ToList();
-			_ticketGroups = _groups.Find(Query.And(Query.In("StableId", bsonValues), Query.EQ("Name", "Билеты"))).ToList();
+			var categoryChildGroupIds = _ABCDCategories.SelectMany(g => g.ChildGroups).Select(s => new BsonValue(s)).ToList();
+			_ticketGroups = _groups.Find(Query.And(Query.In("StableId", categoryChildGroupIds), Query.EQ("Name", "Билеты"))).ToList();
 		}
 	}
 }
