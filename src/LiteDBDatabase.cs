@@ -365,7 +365,7 @@ namespace LiteDBDriver
 
 		private IEnumerable<NetExamCDB.SharedDTO.Question> GetQuestionsByIds(IEnumerable<System.Guid> questionsIds)
 		{
-			var ids = questionsIds.Select<System.Guid, BsonValue>(s => new BsonValue(s)).ToArray();
+			var ids = questionsIds.Select(s => new BsonValue(s)).ToArray();
 			// The second query matches on _id as well. It skips a question already found by its
 			// StableId, so one whose StableId equals its own _id is returned once.
 			var questions = _questions.Find(Query.And(Query.In("StableId", ids), Query.EQ("ReplacedById", null))).ToList();
@@ -392,9 +392,7 @@ namespace LiteDBDriver
 			var ticketsIds = _ticketGroups.SelectMany(s => s.ChildLeafGroups).ToList();
 			// The first containing leaf group that belongs to a ticket group. Replaced revisions
 			// are not excluded here.
-			LeafGroup tick = ticketsWithCurrentQuest.FirstOrDefault(f => ticketsIds.Contains(f.StableId));
-
-			return tick;
+			return ticketsWithCurrentQuest.FirstOrDefault(f => ticketsIds.Contains(f.StableId));
 		}
 
 		public LeafGroup GetSubjectByQuestionId(System.Guid questionId)
@@ -404,9 +402,7 @@ namespace LiteDBDriver
 			var themsWithCurrentQuest = _leafGroup.Find(Query.In("QuestionList", new BsonValue(questionId))).ToList();
 
 			// Only subjects whose revision in _themsLeafGroups is current are matched.
-			LeafGroup thems = themsWithCurrentQuest.FirstOrDefault(s => _themsLeafGroups.Any(t => t.StableId == s.StableId && !t.ReplacedById.HasValue));
-
-			return thems;
+			return themsWithCurrentQuest.FirstOrDefault(s => _themsLeafGroups.Any(t => t.StableId == s.StableId && !t.ReplacedById.HasValue));
 		}
 		
 		public int GetDbVersionNumber()
@@ -419,8 +415,7 @@ namespace LiteDBDriver
 		{
 			var verNum = GetDbVersionNumber();
 			// Where several records share the maximum number, the first one found is returned.
-			var dbVerInfo = _versions.Find(Query.EQ(nameof(DbVersionInfo.VersionNumber), verNum)).First();
-			return dbVerInfo;
+			return _versions.Find(Query.EQ(nameof(DbVersionInfo.VersionNumber), verNum)).First();
 		}
 
 		/// <summary>

@@ -115,10 +115,10 @@ namespace LiteDBDriver
 		/// </summary>
 		public byte[] GetImage(string strImageId)
 		{
-			var firstOrDefault = _databases.FirstOrDefault(w => w.HasImage(strImageId));
-			if(firstOrDefault != null)
+			var database = _databases.FirstOrDefault(w => w.HasImage(strImageId));
+			if(database != null)
 			{
-				return firstOrDefault.GetImage(strImageId);
+				return database.GetImage(strImageId);
 			}
 
 			return null;
@@ -129,10 +129,10 @@ namespace LiteDBDriver
 		/// </summary>
 		public long GetImageUploadFileTime(string strImageId)
 		{
-			var firstOrDefault = _databases.FirstOrDefault(w => w.HasImage(strImageId));
-			if(firstOrDefault != null)
+			var database = _databases.FirstOrDefault(w => w.HasImage(strImageId));
+			if(database != null)
 			{
-				return firstOrDefault.GetImageUploadFileTime(strImageId);
+				return database.GetImageUploadFileTime(strImageId);
 			}
 
 			throw new FileNotFoundException();
